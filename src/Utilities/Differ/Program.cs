@@ -42,7 +42,7 @@ namespace Differ {
 			var lengths = new int[ files[ 0 ].Length, files[ 1 ].Length ];
 			for( int x = 1; x < files[ 0 ].Length; x++ ) {
 				if( ( x - 1 ) % 1000 == 0 ) {
-					Console.Write( "\rAnalysing: {0:P}...", (float)x / (float)files[ 0 ].Length );
+					Console.Write( "\rAnalysing: {0:P}...", (float)x / files[ 0 ].Length );
 				}
 				for( int y = 1; y < files[ 1 ].Length; y++ ) {
 					if( files[ 0 ][ x ] == files[ 1 ][ y ] ) {
